@@ -103,16 +103,17 @@ public class EmbedderPNG : Embedder
                 ReplayRandom.seed = Utils.GetHash(password);
                 // The seed comes from the password hash, so Extract finds the same header position
                 // only when given the same password.
-                int initialInsertionIndex = ReplayRandom.Range(0, imageBuffer.Length - 3);
+                int initialInsertionIndex = ReplayRandom.Range(0, imageBuffer.Length - (int)DistributionLength.Size);
 
 
                 Decimal insertionIndex = (Decimal)(initialInsertionIndex);
-                // Bytes kept out of the spread: the 32 header bytes plus two.
-                const int versionInsertionIndex = (int)DistributionLength.Size + 2;
+                // Bytes kept out of the spread: the 32 header bytes plus three, since a walk that
+                // straddles the header start jumps one byte further.
+                const int versionInsertionIndex = (int)DistributionLength.Size + 3;
 
                 // Stride between data bytes. It is a decimal so the fraction spreads the data
                 // evenly over the image. E.g. 4,000,000 bytes (1000×1000 RGBA) and 100,000
-                // encrypted bytes give (4,000,000 − 34) / 100,000 = 39.99966.
+                // encrypted bytes give (4,000,000 − 35) / 100,000 = 39.99965.
                 var distributionLength = (Decimal)(imageBuffer.Length - versionInsertionIndex) / (Decimal)encryptedDataStream.Length;
                 // Each byte needs two adjacent buffer bytes, so a stride of 2 or less can't fit.
                 // The growth needed is reported instead: stride 1.6 gives 2 / 1.6 = 1.25.
@@ -302,7 +303,7 @@ public class EmbedderPNG : Embedder
                     ReplayRandom.seed = Utils.GetHash(password);
                     // Same seed and range as Embed. The 16 stride bytes below are read from the 32
                     // header bytes in Embed's order.
-                    int firstInsertionPoint = ReplayRandom.Range(0, imageBuffer.Length - 3);
+                    int firstInsertionPoint = ReplayRandom.Range(0, imageBuffer.Length - (int)DistributionLength.Size);
 
                     //Extract distribution length
                     byte distByte0 = ReadByteFromColourShifts(ref imageBuffer[firstInsertionPoint], ref imageBuffer[firstInsertionPoint + 1]);

@@ -182,8 +182,8 @@ public class SnapCrypt : MonoBehaviour, IUnityAdsLoadListener, IUnityAdsShowList
 
         m_DefaultSleepTimeout = Screen.sleepTimeout;
 
-        string userFolder = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures) + "\\";
-        string userDownloads = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + "\\";
+        string userFolder = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures, Environment.SpecialFolderOption.DoNotVerify) + Path.DirectorySeparatorChar;
+        string userDownloads = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.DoNotVerify) + Path.DirectorySeparatorChar;
 
         m_SaveSecretPath = userFolder;
         m_SaveRevealPath = userDownloads;
