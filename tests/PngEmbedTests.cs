@@ -87,4 +87,16 @@ public class PngEmbedTests
         Assert.False(embedder.TryResize(ref texture, Steps, original));
         Assert.Equal(100, texture.width);
     }
+
+    // The password may put the header at the buffer's very end, or the walk may reach the byte just
+    // before it and jump; the secret must come back either way.
+    [Theory]
+    [InlineData("pw1")]
+    [InlineData("pw0")]
+    public void SmallPictureRoundTripsWhereverThePasswordPutsTheHeader(string password)
+    {
+        byte[] secret = Encoding.Unicode.GetBytes("hi");
+        byte[] png = Embed(Picture(8, 8), secret, password, NewEmbedder());
+        Assert.Equal(secret, Extract(png, password).data);
+    }
 }
