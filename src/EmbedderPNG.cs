@@ -107,13 +107,12 @@ public class EmbedderPNG : Embedder
 
 
                 Decimal insertionIndex = (Decimal)(initialInsertionIndex);
-                // Bytes kept out of the spread: the 32 header bytes plus three, since a walk that
-                // straddles the header start jumps one byte further.
-                const int versionInsertionIndex = (int)DistributionLength.Size + 3;
+                // Bytes kept out of the spread: the 32 header bytes plus two.
+                const int versionInsertionIndex = (int)DistributionLength.Size + 2;
 
                 // Stride between data bytes. It is a decimal so the fraction spreads the data
                 // evenly over the image. E.g. 4,000,000 bytes (1000×1000 RGBA) and 100,000
-                // encrypted bytes give (4,000,000 − 35) / 100,000 = 39.99965.
+                // encrypted bytes give (4,000,000 − 34) / 100,000 = 39.99966.
                 var distributionLength = (Decimal)(imageBuffer.Length - versionInsertionIndex) / (Decimal)encryptedDataStream.Length;
                 // Each byte needs two adjacent buffer bytes, so a stride of 2 or less can't fit.
                 // The growth needed is reported instead: stride 1.6 gives 2 / 1.6 = 1.25.
@@ -484,9 +483,9 @@ public class EmbedderPNG : Embedder
             {
                 // The pair would straddle the header start. colourIndex1 stays just before the
                 // header and colourIndex2 moves to init + 32, the first byte after it.
-                imageBufferIndexDecimal += (1.0m + 32);
+                imageBufferIndexDecimal += 32;
                 imageBufferIndex = (int)imageBufferIndexDecimal;
-                colourIndex2 = imageBufferIndex;
+                colourIndex2 = imageBufferIndex + 1;
             }
             else
             {

@@ -88,14 +88,15 @@ public class PngEmbedTests
         Assert.Equal(100, texture.width);
     }
 
-    // The password may put the header at the buffer's very end, or the walk may reach the byte just
-    // before it and jump; the secret must come back either way.
+    // A secret that fills most of an 8x8 picture (stride 2.775). The password puts the walk on the
+    // header start (pw4), across it (pw0) or past it (pw1); the secret must come back each time.
     [Theory]
-    [InlineData("pw1")]
+    [InlineData("pw4")]
     [InlineData("pw0")]
+    [InlineData("pw1")]
     public void SmallPictureRoundTripsWhereverThePasswordPutsTheHeader(string password)
     {
-        byte[] secret = Encoding.Unicode.GetBytes("hi");
+        byte[] secret = Encoding.Unicode.GetBytes("Meet at nine.");
         byte[] png = Embed(Picture(8, 8), secret, password, NewEmbedder());
         Assert.Equal(secret, Extract(png, password).data);
     }
