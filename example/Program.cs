@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 
 /// <summary>
@@ -12,23 +11,24 @@ public static class Program
 {
     static void Main()
     {
-        SnapCrypt app = Scene.Build();
+        Scene.Build();
         // Piped input is not shown by the terminal, so each command is echoed before its screen.
-        Commands.Loop(app, Console.In, Console.Out, Console.IsInputRedirected);
+        Commands.Loop(Console.In, Console.Out, Console.IsInputRedirected);
     }
 }
 
 /// <summary>
 /// The commands, as the app's buttons, fields and keys call it:
-///   METHOD [ARG]     a public method of SnapCrypt, e.g. OnGotoFileBrowser true, OnSavePressed
-///   type NAME TEXT   types TEXT into the field named NAME (it fires the field's change)
+///   METHOD [ARG]     presses the button on the topmost panel that runs that method of SnapCrypt
+///                    with that argument, e.g. OnGotoFileBrowser true, OnSavePressed
+///   type NAME TEXT   types TEXT into the field named NAME on the topmost panel (it fires the field's change)
 ///   key KEY          presses a key for one frame (key Escape is the back key)
 ///   scroll N         turns the mouse wheel by N for one frame
 /// The file dialog reads the chosen file's path from the next input line.
 /// </summary>
 public static class Commands
 {
-    public static void Loop(SnapCrypt app, TextReader input, TextWriter output, bool echo)
+    public static void Loop(TextReader input, TextWriter output, bool echo)
     {
         output.Write(Scene.Print());
         string line;
@@ -36,14 +36,14 @@ public static class Commands
         {
             if (line.Trim().Length == 0) continue;
             if (echo) output.WriteLine("> " + line);
-            string error = Run(app, line);
+            string error = Run(line);
             if (error != null) output.WriteLine(error);
             output.Write(Scene.Print());
         }
     }
 
     /// <summary>Runs one command, then the frames it needs. Returns what went wrong, or null.</summary>
-    public static string Run(SnapCrypt app, string line)
+    public static string Run(string line)
     {
         string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
         if (words.Length == 0) return null;
@@ -53,7 +53,7 @@ public static class Commands
             "key" when words.Length == 2 && Enum.TryParse(words[1], out KeyCode key) => Do(() => Input.SimulateKeyDown(key)),
             "scroll" when words.Length == 2 && float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float y) => Do(() => Input.SimulateScroll(y)),
             "key" or "scroll" => "usage: key KEY, scroll N",
-            _ => Call(app, words),
+            _ => Press(string.Join(' ', words)),
         };
         Settle();
         return error;
@@ -79,7 +79,7 @@ public static class Commands
     static string Type(string[] words)
     {
         GameObject go = words.Length > 1 ? Scene.Find(words[1]) : null;
-        if (go == null || !go.activeInHierarchy) return "no field on the screen named " + (words.Length > 1 ? words[1] : "");
+        if (go == null || !go.activeInHierarchy || !go.transform.IsChildOf(Scene.TopPanel())) return "no field on the screen named " + (words.Length > 1 ? words[1] : "");
         string text = words.Length > 2 ? words[2] : "";
         if (go.GetComponent<UnityEngine.UI.InputField>() is UnityEngine.UI.InputField field) field.text = text;
         else if (go.GetComponent<TMPro.TMP_InputField>() is TMPro.TMP_InputField tmpField) tmpField.text = text;
@@ -87,16 +87,14 @@ public static class Commands
         return null;
     }
 
-    static string Call(SnapCrypt app, string[] words)
+    // Only an active, interactable button on the topmost panel can be pressed, as in the engine.
+    static string Press(string command)
     {
-        MethodInfo method = typeof(SnapCrypt).GetMethod(words[0], BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
-        if (method == null) return "unknown command " + words[0];
-        ParameterInfo[] parameters = method.GetParameters();
-        if (parameters.Length != words.Length - 1) return "usage: " + words[0] + " takes " + parameters.Length + " argument(s)";
+        UnityEngine.UI.Button button = Scene.ButtonOnTop(command);
+        if (button == null) return "no button on the screen runs " + command;
         try
         {
-            object[] args = Array.ConvertAll(parameters, p => Convert.ChangeType(words[p.Position + 1], p.ParameterType, CultureInfo.InvariantCulture));
-            method.Invoke(app, BindingFlags.DoNotWrapExceptions, null, args, null);
+            button.onClick.Invoke();
             return null;
         }
         catch (Exception e)

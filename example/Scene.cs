@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Reflection;
 using System.Text;
 using RenderHeads.Media.AVProVideo;
@@ -14,11 +15,18 @@ using UnityEngine.UI;
 /// field; array entries get the index's name, e.g. m_SaveImageButtons[eCREATE]), assigns the
 /// fields, wires the fields' changes, then activates it all. The panels are overlays on the canvas,
 /// inactive at the start except the home panel. Buttons that are no field are named after the
-/// command they run.
+/// command they run; each button's onClick runs its command, as the saved scene wires it.
 /// </summary>
 public static class Scene
 {
     static readonly List<GameObject> s_Objects = new List<GameObject>();
+    // What each button's onClick runs, as a command.
+    static readonly Dictionary<Button, string> s_Commands = new Dictionary<Button, string>();
+    // The buttons that are SnapCrypt's fields, and the method each one runs.
+    static readonly Dictionary<string, string> s_FieldCommands = new Dictionary<string, string>
+    {
+        ["m_BuyButton"] = "OnGotoBuyPanel", ["m_WriteTextDoneButton"] = "OnInputTaken", ["m_SaveImageButtons"] = "OnSavePressed",
+    };
     static GameObject s_Canvas;
 
     /// <summary>The object of that name, or null.</summary>
@@ -29,6 +37,7 @@ public static class Scene
     {
         EngineLoop.Reset();
         s_Objects.Clear();
+        s_Commands.Clear();
 
         // The canvas is built inactive, so every Awake runs at the end, once the fields are set. Its
         // centre is the screen's, so rects' world corners are screen pixels, as the screenshots need.
@@ -139,6 +148,9 @@ public static class Scene
         foreach (InputField field in app.m_EnterPasswordInputField) field.onValueChanged.AddListener(_ => app.OnPasswordEdit());
         foreach (InputField field in app.m_OutputFileNameInputField) field.onValueChanged.AddListener(_ => app.OnSaveFileNameEdit());
         app.m_InputFieldMainEntry.onValueChanged.AddListener(_ => app.OnInputValueChanged());
+        foreach (GameObject go in s_Objects)
+            if (go.GetComponent<Button>() is Button button)
+                Wire(app, button, s_FieldCommands.TryGetValue(go.name.Split('[')[0], out string command) ? command : go.name);
 
         canvas.SetActive(true);
         root.SetActive(true);
@@ -168,6 +180,24 @@ public static class Scene
             f.SetValue(app, array);
         }
     }
+
+    // The button's onClick calls the command's method of SnapCrypt with the command's argument.
+    static void Wire(SnapCrypt app, Button button, string command)
+    {
+        string[] words = command.Split(' ');
+        MethodInfo method = typeof(SnapCrypt).GetMethod(words[0]);
+        object[] args = Array.ConvertAll(method.GetParameters(), p => Convert.ChangeType(words[p.Position + 1], p.ParameterType, CultureInfo.InvariantCulture));
+        button.onClick.AddListener(() => method.Invoke(app, BindingFlags.DoNotWrapExceptions, null, args, null));
+        s_Commands[button] = command;
+    }
+
+    /// <summary>The topmost panel: the last active child of the canvas; it covers those below it.</summary>
+    public static Transform TopPanel() => Children(s_Canvas.transform).Last();
+
+    /// <summary>An active, enabled, interactable button on the topmost panel that runs command, or null.</summary>
+    public static Button ButtonOnTop(string command) =>
+        Array.Find(TopPanel().GetComponentsInChildren<Button>(), b => b.enabled && b.interactable
+            && string.Equals(s_Commands.GetValueOrDefault(b), command, StringComparison.OrdinalIgnoreCase));
 
     static GameObject Add(GameObject parent, string name, params Type[] components)
     {
@@ -207,7 +237,8 @@ public static class Scene
     /// <summary>
     /// What the screen shows: a line for each active panel, bottom first, with what is on it: texts
     /// (name: text), fields (name: [text]), pictures (name: width x height, or the name alone when
-    /// empty) and buttons (&lt;name&gt;, &lt;name off&gt; when disabled).
+    /// empty) and buttons (&lt;name&gt;, &lt;name off&gt; when disabled; a field's button with its
+    /// command: &lt;name: command&gt;).
     /// </summary>
     public static string Print()
     {
@@ -235,7 +266,8 @@ public static class Scene
             else if (go.GetComponent<Text>() is Text text && text.text != "") items.Add(n + ": " + text.text.Replace("\n", "\\n"));
             else if (go.GetComponent<Image>() is Image image) items.Add(image.sprite != null ? n + ": " + SizeOf(t) : n);
             else if (go.GetComponent<RawImage>() != null) items.Add(n + ": " + SizeOf(t));
-            else if (go.GetComponent<Button>() is Button button) items.Add("<" + n + (button.interactable ? ">" : " off>"));
+            else if (go.GetComponent<Button>() is Button button)
+                items.Add("<" + n + (s_Commands[button] != n ? ": " + s_Commands[button] : "") + (button.interactable ? ">" : " off>"));
             Describe(t, items);
         }
     }

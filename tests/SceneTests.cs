@@ -62,7 +62,8 @@ namespace Tests
             Console.SetIn(new StringReader(string.Join("\n", lines) + "\n"));
             var output = new StringWriter();
             Console.SetOut(output);
-            Commands.Loop(Scene.Build(), Console.In, output, true);
+            Scene.Build();
+            Commands.Loop(Console.In, output, true);
             return output.ToString();
         }
 
@@ -149,9 +150,14 @@ namespace Tests
             Assert.Contains("[panel m_ErrorPanel] m_ErrorPanelTitleText: Purchase failed", Last(file));
             Assert.DoesNotContain("m_BuyPanel", Last(file));
 
-            string save = Run([.. Hide("pic.png", Message), .. Reveal("tulip42"), "key Escape", "OnSavePressed"]);
-            Assert.Equal("m_BuyPanel", Top(Last(save)));
+            // The reveal's save opens the buy panel; Back to the home screen, where no save button is.
+            string save = Run([.. Hide("pic.png", Message), .. Reveal("tulip42"), "key Escape", "OnSavePressed", "key Escape", "key Escape", "key Escape", "OnSavePressed"]);
+            string[] saves = save.Split("> OnSavePressed");
+            Assert.Equal("m_BuyPanel", Top(saves[2].Split("\n> ")[0]));
+            Assert.Equal("HomePanel", Top(saves[3]));
+            Assert.Contains("no button on the screen runs OnSavePressed", saves[3]);
             Assert.Empty(Directory.GetFiles(P("Documents")));
+            Assert.Equal([Saved], Directory.GetFiles(P("Pictures")));
         }
 
         [Fact]

@@ -2,10 +2,10 @@
 // Show reports it started and then completed, through the caller's listeners.
 namespace UnityEngine.Advertisements
 {
-    public enum ShowResult { Failed, Skipped, Finished }
-    public enum UnityAdsLoadError { UNKNOWN, NO_FILL }
-    public enum UnityAdsShowError { UNKNOWN, NOT_READY }
-    public enum UnityAdsShowCompletionState { SKIPPED, COMPLETED, UNKNOWN }
+    public enum ShowResult { Finished }
+    public enum UnityAdsLoadError { }
+    public enum UnityAdsShowError { }
+    public enum UnityAdsShowCompletionState { COMPLETED }
 
     public interface IUnityAdsLoadListener
     {

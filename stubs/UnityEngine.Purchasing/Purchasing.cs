@@ -5,9 +5,9 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Purchasing
 {
-    public enum ProductType { Consumable, NonConsumable, Subscription }
-    public enum PurchaseProcessingResult { Complete, Pending }
-    public enum PurchaseFailureReason { PurchasingUnavailable, UserCancelled, PaymentDeclined, Unknown }
+    public enum ProductType { NonConsumable }
+    public enum PurchaseProcessingResult { Complete }
+    public enum PurchaseFailureReason { PaymentDeclined }
 
     public class ProductDefinition
     {
@@ -67,8 +67,9 @@ namespace UnityEngine.Purchasing
 
     public static class UnityPurchasing
     {
-        // Stand-in only: a test sets this to have purchases approved with a receipt.
-        public static bool StandInApprovesPurchases;
+        // Stand-in only: a test sets this to have purchases approved with a receipt; only the
+        // tests' assembly can see it.
+        internal static bool StandInApprovesPurchases;
 
         public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
         {

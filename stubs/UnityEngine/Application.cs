@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's Application, SystemLanguage, RuntimePlatform, Time, Screen,
+// Stand-in for the Unity engine's Application, SystemLanguage, Time, Screen,
 // SleepTimeout, Resources, TextAsset, Debug (to stderr; stdout belongs to the app's screen) and
 // PlayerPrefs (kept in a text file under persistentDataPath).
 using System;
@@ -12,10 +12,8 @@ namespace UnityEngine
     public enum SystemLanguage
     {
         Arabic = 1, Chinese = 6, English = 10, French = 14, German = 15, Italian = 21, Japanese = 22,
-        Korean = 23, Portuguese = 28, Russian = 30, Spanish = 34, Unknown = 42
+        Korean = 23, Portuguese = 28, Russian = 30, Spanish = 34
     }
-
-    public enum RuntimePlatform { OSXPlayer = 1, WindowsPlayer = 2, LinuxPlayer = 13 }
 
     public static class Application
     {
@@ -34,35 +32,30 @@ namespace UnityEngine
                 "ru" => SystemLanguage.Russian, _ => SystemLanguage.English,
             };
 
-        /// <summary>$SNAPCRYPT_DATA if set, else the user's local application data folder + SnapCrypt.</summary>
+        /// <summary>$SNAPCRYPT_DATA if set, else the user's local application data folder + SnapCrypt
+        /// (./SnapCrypt when there is none).</summary>
         public static string persistentDataPath
         {
             get
             {
                 string dir = Environment.GetEnvironmentVariable("SNAPCRYPT_DATA");
                 return string.IsNullOrEmpty(dir)
-                    ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "SnapCrypt")
+                    ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify), "SnapCrypt")
                     : dir;
             }
         }
-
-        public static RuntimePlatform platform =>
-            OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer
-            : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
     }
 
-    /// <summary>Game time moves a fixed 1/60 s per frame; realtimeSinceStartup is the wall clock.</summary>
+    /// <summary>frameCount counts the frames; realtimeSinceStartup is the wall clock.</summary>
     public static class Time
     {
         static readonly Stopwatch s_Clock = Stopwatch.StartNew();
 
         public static int frameCount { get; private set; }
-        public static float time { get; private set; }
-        public static float deltaTime => 1f / 60f;
         public static float realtimeSinceStartup => (float)s_Clock.Elapsed.TotalSeconds;
 
-        internal static void BeginFrame() { frameCount++; time += deltaTime; }
-        internal static void Reset() { frameCount = 0; time = 0; }
+        internal static void BeginFrame() => frameCount++;
+        internal static void Reset() => frameCount = 0;
     }
 
     public static class Screen
@@ -141,7 +134,6 @@ namespace UnityEngine
                 return Read().TryGetValue(key, out string v) && v[0] == type ? v.Substring(2) : null;
         }
 
-        public static bool HasKey(string key) { lock (s_Lock) return Read().ContainsKey(key); }
         public static int GetInt(string key, int defaultValue = 0) => int.TryParse(Get(key, 'i'), out int v) ? v : defaultValue;
         public static void SetInt(string key, int value) => Set(key, 'i', value.ToString(System.Globalization.CultureInfo.InvariantCulture));
         public static string GetString(string key, string defaultValue = "") => Get(key, 's') ?? defaultValue;

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's Input, Touch, TouchPhase, KeyCode and DeviceOrientation. No device:
+// Stand-in for the Unity engine's Input, Touch, KeyCode and DeviceOrientation. No device:
 // no touches, orientation Unknown; SimulateKeyDown and SimulateScroll (not engine members) feed one frame.
 using System;
 using System.Collections.Generic;
@@ -7,15 +7,12 @@ namespace UnityEngine
 {
     public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32 }
 
-    public enum DeviceOrientation { Unknown = 0, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, FaceUp, FaceDown }
-
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+    public enum DeviceOrientation { Unknown = 0 }
 
     public struct Touch
     {
         public Vector2 position { get; set; }
         public Vector2 deltaPosition { get; set; }
-        public TouchPhase phase { get; set; }
     }
 
     public static class Input

@@ -54,7 +54,6 @@ namespace UnityEngine
         }
 
         public Transform transform => (Transform)m_Components[0];
-        public bool activeSelf => m_ActiveSelf;
         public bool activeInHierarchy => m_ActiveSelf && !m_Destroyed && (transform.m_Parent is null || transform.m_Parent.gameObject.activeInHierarchy);
 
         public void SetActive(bool value)

@@ -49,17 +49,6 @@ namespace UnityEngine
         public Color[] GetPixels() => Array.ConvertAll(m_Pixels, p => (Color)p);
         public Color GetPixel(int x, int y) => m_Pixels[Mathf.Clamp(y, 0, m_Height - 1) * m_Width + Mathf.Clamp(x, 0, m_Width - 1)];
 
-        /// <summary>Blends the four texels around (u, v), texel centres at half steps; edges clamp.</summary>
-        public Color GetPixelBilinear(float u, float v)
-        {
-            float x = u * m_Width - 0.5f, y = v * m_Height - 0.5f;
-            int x0 = Mathf.FloorToInt(x), y0 = Mathf.FloorToInt(y);
-            float fx = x - x0, fy = y - y0;
-            Color a = GetPixel(x0, y0), b = GetPixel(x0 + 1, y0), c = GetPixel(x0, y0 + 1), d = GetPixel(x0 + 1, y0 + 1);
-            Color L(Color p, Color q, float t) => new Color(p.r + (q.r - p.r) * t, p.g + (q.g - p.g) * t, p.b + (q.b - p.b) * t, p.a + (q.a - p.a) * t);
-            return L(L(a, b, fx), L(c, d, fx), fy);
-        }
-
         public void SetPixels32(Color32[] colors) => Store(colors);
         public void SetPixels(Color[] colors) => Store(Array.ConvertAll(colors, c => (Color32)c));
 
@@ -181,7 +170,6 @@ namespace UnityEngine
 
     public sealed class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
 
         /// <summary>Null, with an error logged, when the rect does not lie inside the texture.</summary>
@@ -192,7 +180,7 @@ namespace UnityEngine
                 Debug.LogError("Could not create sprite: the rect lies outside the texture");
                 return null;
             }
-            return new Sprite { texture = texture, rect = rect };
+            return new Sprite { rect = rect };
         }
     }
 }

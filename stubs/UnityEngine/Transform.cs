@@ -12,6 +12,7 @@ namespace UnityEngine
         public Transform parent { get => m_Parent; set => SetParent(value); }
         public int childCount => m_Children.Count;
         public Transform GetChild(int index) => m_Children[index];
+        public bool IsChildOf(Transform parent) => !(parent is null) && (ReferenceEquals(this, parent) || (!(m_Parent is null) && m_Parent.IsChildOf(parent)));
         public Vector3 localPosition { get; set; }
 
         public Vector3 position
