@@ -11,7 +11,6 @@ public class LoadingAnim : MonoBehaviour
     const float k_StepAngle = 30f;
     const float k_FrameTime = 1f / 30f;
 
-    float m_Angle;
     float m_LastUpdateTime;
 
     public bool IS_NEXT_FRAME_READY => Time.realtimeSinceStartup - m_LastUpdateTime >= k_FrameTime;
@@ -21,7 +20,7 @@ public class LoadingAnim : MonoBehaviour
     /// </summary>
     public void Update()
     {
-        m_Angle = (m_Angle + k_StepAngle) % 360f;
+        transform.Rotate(0f, 0f, k_StepAngle);
         m_LastUpdateTime = Time.realtimeSinceStartup;
     }
 }

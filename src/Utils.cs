@@ -1,4 +1,5 @@
 using System.IO;
+using Unity.Services.Analytics;
 using UnityEngine;
 
 public static class Utils
@@ -21,11 +22,13 @@ public static class Utils
     }
 
     /// <summary>
-    /// Logs the code; logCode keeps the first non-zero code of the run.
+    /// Logs the code and reports it as an error event; logCode keeps the first non-zero code of
+    /// the run.
     /// </summary>
     public static void LogError(byte code, ref byte logCode)
     {
         Debug.LogError("SnapCrypt error " + code);
+        AnalyticsService.Instance.RecordEvent(new CustomAnalytics.ErrorEvent { Code = code });
         if (logCode == 0) logCode = code;
     }
 

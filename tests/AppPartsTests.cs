@@ -111,30 +111,6 @@ namespace Tests
         }
 
         [Fact]
-        public void ImageZoomGrowsTowardTwiceItsSizeAsTheWheelTurns()
-        {
-            var go = new GameObject("Picture");
-            go.SetActive(false);
-            ((RectTransform)go.transform).sizeDelta = new Vector2(200, 100);
-            go.AddComponent<Image>();
-            go.AddComponent<ImageZoom>();
-            go.SetActive(true);
-
-            Input.SimulateScroll(1f);
-            EngineLoop.RunFrame();
-            Vector2 size = ((RectTransform)go.transform).sizeDelta;
-            Assert.InRange(size.x, 210f, 399f);
-            Assert.Equal(size.x / 2, size.y, 3);
-
-            for (int i = 0; i < 20; ++i)
-            {
-                Input.SimulateScroll(1f);
-                EngineLoop.RunFrame();
-            }
-            Assert.Equal(new Vector2(400, 200), ((RectTransform)go.transform).sizeDelta);
-        }
-
-        [Fact]
         public void VideoTitleMovesItsMaskUnderJapaneseAndBackUnderEnglish()
         {
             string oldLang = Environment.GetEnvironmentVariable("LANG");

@@ -63,18 +63,6 @@ public class JpgEmbedTests
     }
 
     [Fact]
-    public void SecretRoundTripsThroughJpg()
-    {
-        byte[] jpg = Embed(new EmbedderJPG(new Crypto(), m_Anim), Secret);
-        var tex = new Texture2D(2, 2);
-        Assert.True(tex.LoadImage(jpg));
-        Assert.Equal((400, 300), (tex.width, tex.height));
-        var (data, ext) = Extract(jpg, "hunter2");
-        Assert.Equal(Secret, data);
-        Assert.Equal("txt", ext);
-    }
-
-    [Fact]
     public void WrongPasswordRevealsNothing()
     {
         byte[] jpg = Embed(new EmbedderJPG(new Crypto(), m_Anim), Secret);

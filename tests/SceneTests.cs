@@ -19,6 +19,7 @@ namespace Tests
         readonly string m_Home = Environment.GetEnvironmentVariable("HOME");
         readonly TextReader m_In = Console.In;
         readonly TextWriter m_Out = Console.Out;
+        readonly TextWriter m_Err = Console.Error;
 
         public SceneTests()
         {
@@ -38,6 +39,7 @@ namespace Tests
             EngineLoop.Reset();
             Console.SetIn(m_In);
             Console.SetOut(m_Out);
+            Console.SetError(m_Err);
             Environment.SetEnvironmentVariable("HOME", m_Home);
             Environment.SetEnvironmentVariable("WEBCAM_IMAGE", null);
             Directory.Delete(m_Dir, true);
@@ -56,12 +58,13 @@ namespace Tests
             return texture;
         }
 
-        /// <summary>Runs a session (file dialog paths included) through the start; returns all it printed.</summary>
+        /// <summary>Runs a session (file dialog paths included) through the start; returns all it printed and logged.</summary>
         string Run(params string[] lines)
         {
             Console.SetIn(new StringReader(string.Join("\n", lines) + "\n"));
             var output = new StringWriter();
             Console.SetOut(output);
+            Console.SetError(output);
             Scene.Build();
             Commands.Loop(Console.In, output, true);
             return output.ToString();
@@ -70,8 +73,8 @@ namespace Tests
         string[] Hide(string picture, params string[] secret) =>
             ["OnGotoMakeSecretPanel", "type m_EnterPasswordInputField[eCREATE] tulip42", .. secret, "OnGotoFileBrowser true", P(picture), "OnSavePressed"];
 
-        static string[] Reveal(string password) =>
-            ["OnGotoHome", "OnGotoFileBrowser true", Saved, "type m_EnterPasswordInputField[eREVEAL] " + password, "OnRevealPasswordChosen"];
+        static string[] Reveal(string password, string saved = null) =>
+            ["OnGotoHome", "OnGotoFileBrowser true", saved ?? Saved, "type m_EnterPasswordInputField[eREVEAL] " + password, "OnRevealPasswordChosen"];
 
         static string Last(string output) => output.Substring(output.LastIndexOf("\n> ", StringComparison.Ordinal));
 
@@ -132,6 +135,42 @@ namespace Tests
             string output = Run([.. Hide("pic.png", Message), .. Reveal("daisy7")]);
 
             Assert.Contains("[panel m_ErrorPanel] m_ErrorPanelTitleText: Could not reveal the secret | m_ErrorText: No secret found", Last(output));
+        }
+
+        [Fact]
+        public void SecretTooLargeForThePictureIsSavedInALargerPng()
+        {
+            // A flat picture gives the JPG no coefficients to carry the secret, and 16x16 pixels are too few for the PNG.
+            var flat = new Texture2D(16, 16);
+            flat.SetPixels32(Enumerable.Repeat(new Color32(90, 140, 200, 255), 256).ToArray());
+            File.WriteAllBytes(P("flat.png"), flat.EncodeToPNG());
+            string saved = Path.Combine(Path.GetDirectoryName(Saved), "flat.png");
+
+            string output = Run([.. Hide("flat.png", "OnGotoFileBrowser true", P("small.png")), .. Reveal("tulip42", saved)]);
+
+            Assert.Contains("m_FilenameTitleText: File name (.png)", output);
+            Assert.True(flat.LoadImage(File.ReadAllBytes(saved)));
+            Assert.True(flat.width > 16);
+            Assert.Contains("[panel m_ImageViewerPanel] _imageViewerOrientation[Unknown]: 1620x1080", Last(output));
+        }
+
+        [Fact]
+        public void DialogOpensInTheRememberedFolder()
+        {
+            Run("OnGotoFileBrowser true", P("pic.png"));
+            string output = Run("OnGotoFileBrowser true", "pic.png");
+
+            Assert.Equal("m_RevealSecretPanel", Top(Last(output)));
+        }
+
+        [Fact]
+        public void AdShowsFromTheTwelfthUseOnEveryThird()
+        {
+            OptionsData.SetInt("UsageCount", 11);
+            string[] uses = Run([.. Hide("pic.png", Message), .. Reveal("tulip42")]).Split("> OnRevealPasswordChosen");
+
+            Assert.DoesNotContain("Ad Completed", uses[0]);
+            Assert.Contains("Unity Ads Rewarded Ad Completed", uses[1]);
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine's Transform and RectTransform: a parent/child tree with a plain
-// position and a size. No layout, anchors, rotation or scale; every GameObject holds a RectTransform.
+// position, a size and the angles Rotate turns it by (they move nothing). No layout, anchors or
+// scale; every GameObject holds a RectTransform.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -14,6 +15,11 @@ namespace UnityEngine
         public Transform GetChild(int index) => m_Children[index];
         public bool IsChildOf(Transform parent) => !(parent is null) && (ReferenceEquals(this, parent) || (!(m_Parent is null) && m_Parent.IsChildOf(parent)));
         public Vector3 localPosition { get; set; }
+        // The angles Rotate has turned this transform by, in degrees.
+        internal Vector3 m_EulerAngles;
+
+        public void Rotate(float xAngle, float yAngle, float zAngle) =>
+            m_EulerAngles = new Vector3((m_EulerAngles.x + xAngle) % 360f, (m_EulerAngles.y + yAngle) % 360f, (m_EulerAngles.z + zAngle) % 360f);
 
         public Vector3 position
         {
