@@ -969,14 +969,15 @@ public class SnapCrypt : MonoBehaviour, IUnityAdsLoadListener, IUnityAdsShowList
 
         int appender = 0;
         string truncName = fileName;
-        // Collisions are checked as .png files in the reveal save folder. Suffixes count up as _1,
-        // _2 and so on until the name is unused there.
-        string test = m_SaveRevealPath + truncName + ".png";
+        // Collisions are checked in the create save folder, with the extension the picture is
+        // saved with. Suffixes count up as _1, _2 and so on until the name is unused there.
+        string fileExtension = isJPeg ? ".jpg" : ".png";
+        string test = m_SaveSecretPath + truncName + fileExtension;
         while(File.Exists(test))
         {
             ++appender;
             truncName = fileName + "_"+appender.ToString();
-            test = m_SaveRevealPath + truncName + ".png";
+            test = m_SaveSecretPath + truncName + fileExtension;
         }
 
         // This panel was activated just above, so the create field is the one that gets filled
@@ -1853,6 +1854,10 @@ public class SnapCrypt : MonoBehaviour, IUnityAdsLoadListener, IUnityAdsShowList
     }
     public void OnUnityAdsShowComplete(string adUnitId, UnityAdsShowCompletionState showCompletionState)
     {
+        // The finish callback is taken before another ad is loaded, so a failed load can't run
+        // the finished flow again.
+        Action<ShowResult> onAdFinished = m_onAdFinished;
+        m_onAdFinished = null;
         if (adUnitId.Equals(_adUnitId) && showCompletionState.Equals(UnityAdsShowCompletionState.COMPLETED))
         {
             Debug.Log("Unity Ads Rewarded Ad Completed");
@@ -1862,7 +1867,7 @@ public class SnapCrypt : MonoBehaviour, IUnityAdsLoadListener, IUnityAdsShowList
         }
 
         // The flow continues whatever the ad outcome, including skipped or failed ads.
-        m_onAdFinished?.Invoke(ShowResult.Finished);
+        onAdFinished?.Invoke(ShowResult.Finished);
     }
 
     public void OnUnityAdsFailedToLoad(string adUnitId, UnityAdsLoadError error, string message)

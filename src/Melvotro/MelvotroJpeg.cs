@@ -82,12 +82,18 @@ namespace Melvotro
 	      return (a > b) ? a : b;
 	    }
 
-		public void SafeSnapWriteJpeg(Stream output)
+		/// <summary>
+		/// Exceptions are not rethrown; false tells the caller that the output is empty or partial.
+		/// </summary>
+		public bool SafeSnapWriteJpeg(Stream output)
 		{
 			try {
 				SafeSnapCompress (output);
 			}
-			catch (Exception) { }
+			catch (Exception) {
+				return false;
+			}
+			return true;
 		}
 
 		private void SafeSnapDecompress(Stream input)
