@@ -271,7 +271,7 @@ public class EmbedderPNG : Embedder
             yield return null;
 
 
-            byte version = 0;
+            byte extensionLength = 0;
             byte[] extractedBytesRaw = null;
             byte[] imageBuffer = null;
 
@@ -293,8 +293,8 @@ public class EmbedderPNG : Embedder
             if (imageBuffer != null)
             {
 
-                Int64 expectedLength = 0;
-                byte[] test = null;
+                Int64 payloadLength = 0;
+                byte[] payload = null;
                 using (MemoryStream dataMemoryStream = new MemoryStream())
                 using (BinaryWriter writer = new BinaryWriter(dataMemoryStream))
                 {
@@ -352,11 +352,11 @@ public class EmbedderPNG : Embedder
                     // The walk must match Embed's step for step, including the single header jump,
                     // or every later byte comes from the wrong place.
                     IterateInsertionPoint(firstInsertionPoint, ref imageBufferIndexDecimal, ref imageBufferIndex, ref jumpedInsertionPoint, ref colourIndex1, ref colourIndex2);
-                    byte version1 = ReadByteFromColourShifts(ref imageBuffer[colourIndex1], ref imageBuffer[colourIndex2]);
+                    byte version = ReadByteFromColourShifts(ref imageBuffer[colourIndex1], ref imageBuffer[colourIndex2]);
                     imageBufferIndexDecimal += distributionLength;
                     imageBufferIndex = (int)imageBufferIndexDecimal;
                     // Only version 0 is understood.
-                    if (version1 > 0)
+                    if (version > 0)
                     {
                         yield break;
                     }
@@ -405,9 +405,7 @@ public class EmbedderPNG : Embedder
                     //Decrypt
                     try
                     {
-                        // version comes back as the extension length and test as the compressed
-                        // payload; both are used below.
-                        this.Crypto.Decrypt(dataMemoryStream, password, ref extractedBytesRaw, ref version, ref test, ref expectedLength);
+                        this.Crypto.Decrypt(dataMemoryStream, password, ref extractedBytesRaw, ref extensionLength, ref payload, ref payloadLength);
                     }
                     catch
                     {
@@ -422,7 +420,7 @@ public class EmbedderPNG : Embedder
                 try
                 {
 
-                    extractedBytes = MelvotroCompress.Decompress(test);
+                    extractedBytes = MelvotroCompress.Decompress(payload);
                 }
                 catch
                 {
@@ -439,8 +437,8 @@ public class EmbedderPNG : Embedder
             {
                 try
                 {
-                    // version is the number of extension bytes at the start of extractedBytesRaw.
-                    extension = Encoding.Default.GetString(extractedBytesRaw, 0, (int)version);
+                    // The extension is the first extensionLength bytes of extractedBytesRaw.
+                    extension = Encoding.Default.GetString(extractedBytesRaw, 0, extensionLength);
                 }
                 catch
                 {
