@@ -106,14 +106,14 @@ public class EmbedderPNG : Embedder
                 int initialInsertionIndex = ReplayRandom.Range(0, imageBuffer.Length - (int)DistributionLength.Size);
 
 
-                Decimal insertionIndex = (Decimal)(initialInsertionIndex);
+                Decimal insertionIndex = initialInsertionIndex;
                 // Bytes kept out of the spread: the 32 header bytes plus two.
                 const int versionInsertionIndex = (int)DistributionLength.Size + 2;
 
                 // Stride between data bytes. It is a decimal so the fraction spreads the data
                 // evenly over the image. E.g. 4,000,000 bytes (1000×1000 RGBA) and 100,000
                 // encrypted bytes give (4,000,000 − 34) / 100,000 = 39.99966.
-                var distributionLength = (Decimal)(imageBuffer.Length - versionInsertionIndex) / (Decimal)encryptedDataStream.Length;
+                var distributionLength = (Decimal)(imageBuffer.Length - versionInsertionIndex) / encryptedDataStream.Length;
                 // Each byte needs two adjacent buffer bytes, so a stride of 2 or less can't fit.
                 // The growth needed is reported instead: stride 1.6 gives 2 / 1.6 = 1.25.
                 // ErrorCode stays 0 and the finally returns null.
@@ -158,7 +158,7 @@ public class EmbedderPNG : Embedder
                 int version = (int)EmbedderPNG.DataVersion.Number;
                 // The version byte takes the first slot. After each write the position moves one
                 // stride and is truncated to an int.
-                WriteBytesForColourShift(ref imageBuffer[colorIndex1], ref imageBuffer[colorIndex2], Convert.ToByte((byte)version));
+                WriteBytesForColourShift(ref imageBuffer[colorIndex1], ref imageBuffer[colorIndex2], Convert.ToByte(version));
                 imageBufferIndexDecimal += distributionLength;
                 imageBufferIndex = (int)imageBufferIndexDecimal;
 
@@ -362,7 +362,7 @@ public class EmbedderPNG : Embedder
                     }
 
                     
-                    decimal imageBufferMaxIndexDecimal = ((Decimal)imageBuffer.Length) - 0.00001m;
+                    decimal imageBufferMaxIndexDecimal = imageBuffer.Length - 0.00001m;
 
                     // The payload length isn't stored in the image, so reading runs to the end of
                     // the buffer. Any bytes past the encrypted data are handed to Decrypt as well.
@@ -472,7 +472,7 @@ public class EmbedderPNG : Embedder
             // The pair would start at the header, so it moves to the first two bytes after it.
             if (imageBufferIndex == initialInsertionIndex)
             {
-                imageBufferIndexDecimal += (2 + 30);
+                imageBufferIndexDecimal += (int)DistributionLength.Size;
                 imageBufferIndex = (int)imageBufferIndexDecimal;
                 colourIndex1 = imageBufferIndex;
                 colourIndex2 = imageBufferIndex + 1;
@@ -481,7 +481,7 @@ public class EmbedderPNG : Embedder
             {
                 // The pair would straddle the header start. colourIndex1 stays just before the
                 // header and colourIndex2 moves to init + 32, the first byte after it.
-                imageBufferIndexDecimal += 32;
+                imageBufferIndexDecimal += (int)DistributionLength.Size;
                 imageBufferIndex = (int)imageBufferIndexDecimal;
                 colourIndex2 = imageBufferIndex + 1;
             }
@@ -489,7 +489,7 @@ public class EmbedderPNG : Embedder
             {
                 // The stride already stepped past the header start, so shift by the 32 header
                 // bytes.
-                imageBufferIndexDecimal += 32;
+                imageBufferIndexDecimal += (int)DistributionLength.Size;
                 imageBufferIndex = (int)imageBufferIndexDecimal;
                 colourIndex1 = imageBufferIndex;
                 colourIndex2 = imageBufferIndex + 1;
