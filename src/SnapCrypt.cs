@@ -281,7 +281,6 @@ public class SnapCrypt : MonoBehaviour, IUnityAdsLoadListener, IUnityAdsShowList
                 // the reveal is counted at that point.
                 if (!m_SecretChosenPanel.activeInHierarchy
                     && !m_SaveSecretCreatedPanel.activeInHierarchy
-                    && !m_SaveSecretRevealedPanel.activeInHierarchy
                     && !m_SaveSecretRevealedPanel.activeInHierarchy)
                 {
                         m_SaveSecretRevealedPanel.SetActive(true);
@@ -362,7 +361,7 @@ public class SnapCrypt : MonoBehaviour, IUnityAdsLoadListener, IUnityAdsShowList
                 m_SecretChosenPanel.SetActive(false);
                 OnGotoLastSelectedSecretOption();
 
-                m_ExtensionText[0].text = string.Empty;
+                m_ExtensionText[(int)UIPath.eCREATE].text = string.Empty;
             }
             else
             if (m_CreateSecretPanel.activeInHierarchy)
@@ -483,7 +482,7 @@ public class SnapCrypt : MonoBehaviour, IUnityAdsLoadListener, IUnityAdsShowList
         // More than 30% invalid samples means binary; for example 400 invalid out of 1000 samples
         // gives 0.4. An empty array samples nothing and divides 0 by 0, which gives NaN and so
         // false.
-        return ((float)invalid / (float)total) > 0.3f;
+        return ((float)invalid / total) > 0.3f;
     }
 
     IEnumerator MakeEmbeddedSecret_Image()
@@ -943,7 +942,7 @@ public class SnapCrypt : MonoBehaviour, IUnityAdsLoadListener, IUnityAdsShowList
         OnPasswordEdit();
     }
 
-    void OnGotoSaveSecretRevealedPanel()
+    void OnGotoSaveSecretCreatedPanel()
     {
         m_ProcessingSavePanel.SetActive(false);
         m_SaveSecretCreatedPanel.SetActive(true);
@@ -968,27 +967,27 @@ public class SnapCrypt : MonoBehaviour, IUnityAdsLoadListener, IUnityAdsShowList
         }
 
         int appender = 0;
-        string truncName = fileName;
+        string uniqueName = fileName;
         // Collisions are checked in the create save folder, with the extension the picture is
         // saved with. Suffixes count up as _1, _2 and so on until the name is unused there.
         string fileExtension = isJPeg ? ".jpg" : ".png";
-        string test = m_SaveSecretPath + truncName + fileExtension;
-        while(File.Exists(test))
+        string candidatePath = m_SaveSecretPath + uniqueName + fileExtension;
+        while(File.Exists(candidatePath))
         {
             ++appender;
-            truncName = fileName + "_"+appender.ToString();
-            test = m_SaveSecretPath + truncName + fileExtension;
+            uniqueName = fileName + "_"+appender.ToString();
+            candidatePath = m_SaveSecretPath + uniqueName + fileExtension;
         }
 
         // This panel was activated just above, so the create field is the one that gets filled
         // here.
         if (m_SaveSecretCreatedPanel.activeInHierarchy)
         {
-            m_OutputFileNameInputField[(int)UIPath.eCREATE].text = truncName;
+            m_OutputFileNameInputField[(int)UIPath.eCREATE].text = uniqueName;
         }
         else
         {
-            m_OutputFileNameInputField[(int)UIPath.eREVEAL].text = truncName;
+            m_OutputFileNameInputField[(int)UIPath.eREVEAL].text = uniqueName;
         }
 
         OnSaveFileNameEdit();
@@ -1217,15 +1216,15 @@ public class SnapCrypt : MonoBehaviour, IUnityAdsLoadListener, IUnityAdsShowList
 
     string BuildImagePathString()
     {
-        string truncFolder = m_RevealSecretPanel.activeInHierarchy ? m_SaveRevealPath : m_SaveSecretPath;
+        string saveFolder = m_RevealSecretPanel.activeInHierarchy ? m_SaveRevealPath : m_SaveSecretPath;
 
         if (string.IsNullOrEmpty(m_OutputFileNameExtension))
         {
-            return truncFolder + m_OutputFileNameText;
+            return saveFolder + m_OutputFileNameText;
         }
         else
         {
-            return truncFolder + m_OutputFileNameText + "." + m_OutputFileNameExtension;
+            return saveFolder + m_OutputFileNameText + "." + m_OutputFileNameExtension;
         }
     }
 
@@ -1422,7 +1421,7 @@ public class SnapCrypt : MonoBehaviour, IUnityAdsLoadListener, IUnityAdsShowList
                 {
                     ApplyThumbnail(m_DataFileTexture, ref m_SecretThumbnail);
 
-                    m_ExtensionText[0].text = fileExtension;
+                    m_ExtensionText[(int)UIPath.eCREATE].text = fileExtension;
                 }
 
                 // The secret is kept as the raw file bytes, so images chosen as secrets are not
@@ -1600,7 +1599,7 @@ public class SnapCrypt : MonoBehaviour, IUnityAdsLoadListener, IUnityAdsShowList
         {
             // The save dialog opens with the target path already built, and it writes
             // m_FinalSaveData.
-            _fileBrowser.Save(Lang.Get("L_SAVEFILE"), (m_FinalImagePath), m_FinalSaveData, OnSavePressedCallback);
+            _fileBrowser.Save(Lang.Get("L_SAVEFILE"), m_FinalImagePath, m_FinalSaveData, OnSavePressedCallback);
         }
         catch
         {
@@ -1609,7 +1608,7 @@ public class SnapCrypt : MonoBehaviour, IUnityAdsLoadListener, IUnityAdsShowList
         }
     }
 
-    void OnSavePressedCallback(bool result, string tempFilePath)
+    void OnSavePressedCallback(bool result, string savedFilePath)
     {
         if (result == false)
         {
@@ -1619,14 +1618,14 @@ public class SnapCrypt : MonoBehaviour, IUnityAdsLoadListener, IUnityAdsShowList
         }
 
         // The path returned by the save is what OnSendEmail attaches later.
-        _sendEmailPath = tempFilePath;
+        _sendEmailPath = savedFilePath;
 
         m_SaveResultTitleText.text = Lang.Get(result ? "L_SECRETSAVED" : "L_SAVEFAILED");
         // The two-button completion panel appears only after a create save; every other save gets
         // one button.
         m_MakeSecretCompletePanel_1Button.SetActive (m_SaveSecretCreatedPanel.activeInHierarchy == false);
         m_MakeSecretCompletePanel_2Buttons.SetActive(m_SaveSecretCreatedPanel.activeInHierarchy == true);
-        m_FinalImagePathText.text = tempFilePath != null ? Path.GetFileName(tempFilePath) : m_FinalImagePath;
+        m_FinalImagePathText.text = savedFilePath != null ? Path.GetFileName(savedFilePath) : m_FinalImagePath;
         m_MakeSecretCompletePanel.SetActive(true);
     }
 
@@ -1898,7 +1897,7 @@ public class SnapCrypt : MonoBehaviour, IUnityAdsLoadListener, IUnityAdsShowList
     {
         m_LoadingAnim.gameObject.SetActive(false);
         Screen.sleepTimeout = m_DefaultSleepTimeout;
-        OnGotoSaveSecretRevealedPanel();
+        OnGotoSaveSecretCreatedPanel();
     }
 
 
