@@ -318,8 +318,7 @@ namespace Melvotro
             _compressStruct.Coef = new my_c_coef_controller(_compressStruct,
                 (_compressStruct.NumScans > 1) || _compressStruct.OptimizeCoding);
 
-            jpeg_c_coef_controller coef_controller = _compressStruct.Coef;
-            my_c_coef_controller mccc = coef_controller as my_c_coef_controller;
+            my_c_coef_controller mccc = _compressStruct.Coef as my_c_coef_controller;
             if (mccc == null)
             {
 	            yield break;
